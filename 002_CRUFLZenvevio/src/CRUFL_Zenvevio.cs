@@ -23,7 +23,7 @@ namespace CRUFL_Zenvevio
             // Names come from DateTime.Now.Ticks; if that file already exists the method recurses
             // until the tick count moves on, so two images made within one tick never share a
             // path.
-            var file = path + "\\barcode" + DateTime.Now.Ticks.ToString() + ".jpeg";
+            var file = Path.Combine(path, "barcode" + DateTime.Now.Ticks.ToString() + ".jpeg");
             if (File.Exists(file))
                 file = GeraFileName(path);
             return file;
