@@ -42,24 +42,17 @@ namespace Tests
             return session[propriedade];
         }
 
-        [Fact]
-        public void ValidaUpdateWin_Windows7_PedeKB4054518()
+        // Cada ramo pede o seu KB: o do outro ramo não basta.
+        [Theory]
+        [InlineData("Windows 7 Professional", "KB4054519", "KB4054518")]
+        [InlineData("Windows Server 2012 R2 Standard", "KB4054518", "KB4054519")]
+        public void ValidaUpdateWin_PedeOKBDoRamo(string produto, string kbOutroRamo, string kbDoRamo)
         {
-            Valor(WinNT, "ProductName", "Windows 7 Professional");
+            Valor(WinNT, "ProductName", produto);
+            Pacote(kbOutroRamo);
             Assert.Equal("0", Executa(CA.ValidaUpdateWin, "ValidaUpdateWin"));
 
-            Pacote("KB4054518");
-            Assert.Equal("1", Executa(CA.ValidaUpdateWin, "ValidaUpdateWin"));
-        }
-
-        [Fact]
-        public void ValidaUpdateWin_Server2012_PedeKB4054519()
-        {
-            Valor(WinNT, "ProductName", "Windows Server 2012 R2 Standard");
-            Pacote("KB4054518");
-            Assert.Equal("0", Executa(CA.ValidaUpdateWin, "ValidaUpdateWin"));
-
-            Pacote("KB4054519");
+            Pacote(kbDoRamo);
             Assert.Equal("1", Executa(CA.ValidaUpdateWin, "ValidaUpdateWin"));
         }
 
