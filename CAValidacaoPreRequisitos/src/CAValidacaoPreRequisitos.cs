@@ -219,13 +219,13 @@ namespace CAValidacaoPreRequisitos
         public static ActionResult ConfigPermissionDirectory(Session session)
         {
             string appDir = session["APPDIR"];
-            string DomaName = session["DOMAIN_NAME"];
+            string DomainName = session["DOMAIN_NAME"];
             string UserName = session["USER_NAME"];
             bool everyone = (session["EVERYONE"] == "1");
                
             if (UserName.Trim() != "")
             {
-                AddDirectorySecurity(appDir, DomaName + @"\" + UserName, FileSystemRights.FullControl, AccessControlType.Allow, everyone);
+                AddDirectorySecurity(appDir, DomainName + @"\" + UserName, FileSystemRights.FullControl, AccessControlType.Allow, everyone);
             }
 
             return ActionResult.Success;
@@ -475,9 +475,9 @@ namespace CAValidacaoPreRequisitos
         {
             try
             {
-                Type T = Type.GetTypeFromProgID("Microsoft.Update.Session", machineName);
-                UpdateSession S = (UpdateSession)Activator.CreateInstance(T);
-                IUpdateSearcher Searcher = S.CreateUpdateSearcher();
+                Type sessionType = Type.GetTypeFromProgID("Microsoft.Update.Session", machineName);
+                UpdateSession updateSession = (UpdateSession)Activator.CreateInstance(sessionType);
+                IUpdateSearcher Searcher = updateSession.CreateUpdateSearcher();
                 int count = Searcher.GetTotalHistoryCount();
                 IUpdateHistoryEntryCollection History = Searcher.QueryHistory(0, count);
 

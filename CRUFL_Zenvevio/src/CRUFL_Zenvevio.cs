@@ -119,7 +119,7 @@ namespace CRUFL_Zenvevio
                     Height = height
                 };
 
-                var barcodeWriterMaterial = new BarcodeWriter
+                var barcodeWriter = new BarcodeWriter
                 {
                     Options = options,
                     Format = format
@@ -127,7 +127,7 @@ namespace CRUFL_Zenvevio
 
                 // The writer's bitmap is copied into a new Bitmap before saving; Value is trimmed
                 // first, so a null Value throws here and the call returns an empty string.
-                var bitmap = new Bitmap(barcodeWriterMaterial.Write(Value.Trim()));
+                var bitmap = new Bitmap(barcodeWriter.Write(Value.Trim()));
                 var PathTemp = Path.GetTempPath() + "Zenvevio";
                 if (!Directory.Exists(PathTemp))
                     Directory.CreateDirectory(PathTemp);
