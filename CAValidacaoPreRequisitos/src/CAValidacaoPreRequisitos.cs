@@ -181,10 +181,7 @@ namespace CAValidacaoPreRequisitos
         [CustomAction]
         public static ActionResult ValidaServicePack(Session session)
         {   
-             string sp = "";
-             OperatingSystem ope = System.Environment.OSVersion;
-             sp = ope.ServicePack;
-             session["ServicePack"] = sp;
+             session["ServicePack"] = Environment.OSVersion.ServicePack;
              return ActionResult.Success;
           }
 
