@@ -392,14 +392,16 @@ namespace CAValidacaoPreRequisitos
                       if (lbAchouUpdate == false)
                           using (RegistryKey rk = Registry.LocalMachine)
                           {
-                              RegistryKey rkSoftware = rk.OpenSubKey(ArrayRegistry[i]);
-                              string[] SubKeys = rkSoftware.GetSubKeyNames();
-                              foreach (string SubKeyName in SubKeys)
+                              using (RegistryKey rkSoftware = rk.OpenSubKey(ArrayRegistry[i]))
                               {
-                                  if (SubKeyName.ToUpper().Contains(HotFix.ToUpper()))
+                                  string[] SubKeys = rkSoftware.GetSubKeyNames();
+                                  foreach (string SubKeyName in SubKeys)
                                   {
-                                      lbAchouUpdate = true;
-                                      break;
+                                      if (SubKeyName.ToUpper().Contains(HotFix.ToUpper()))
+                                      {
+                                          lbAchouUpdate = true;
+                                          break;
+                                      }
                                   }
                               }
                           }

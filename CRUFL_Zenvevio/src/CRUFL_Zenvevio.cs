@@ -125,17 +125,21 @@ namespace CRUFL_Zenvevio
                     Format = format
                 };
 
-                // The writer's bitmap is copied into a new Bitmap before saving; Value is trimmed
-                // first, so a null Value throws here and the call returns an empty string.
-                var bitmap = new Bitmap(barcodeWriter.Write(Value.Trim()));
-                var PathTemp = Path.GetTempPath() + "Zenvevio";
-                if (!Directory.Exists(PathTemp))
-                    Directory.CreateDirectory(PathTemp);
+                // The writer's bitmap is copied into a new Bitmap before saving, and both are
+                // disposed; Value is trimmed first, so a null Value throws here and the call
+                // returns an empty string.
+                using (var barcodeBitmap = barcodeWriter.Write(Value.Trim()))
+                using (var bitmap = new Bitmap(barcodeBitmap))
+                {
+                    var PathTemp = Path.GetTempPath() + "Zenvevio";
+                    if (!Directory.Exists(PathTemp))
+                        Directory.CreateDirectory(PathTemp);
 
-                string file = GeraFileName(PathTemp);
-                bitmap.Save(file, ImageFormat.Jpeg);
+                    string file = GeraFileName(PathTemp);
+                    bitmap.Save(file, ImageFormat.Jpeg);
 
-                retorno = file;
+                    retorno = file;
+                }
             }
             catch
             {
